@@ -1,5 +1,4 @@
 using System;
-using SelveVia.ScavAPI.Log;
 using System.Windows.Forms;
 
 

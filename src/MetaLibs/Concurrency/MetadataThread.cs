@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Threading;
 using SelveVia.FileMind.MetaLibs.PluginHandling;
-using SelveVia.GenericMind.Library;
 using SelveVia.MetaScope.Library;
 using SelveVia.QuickFix.Etc;
 

@@ -1,11 +1,6 @@
 using System;
 using System.Windows.Forms;
-using SelveVia.ScavAPI.Log;
-using SelveVia.FileMind.Decoder.UserInterface;
-using SelveVia.FileMind.MetaLibs.IO;
-using SelveVia.ScavAPI.IO.FSW;
 using System.Runtime.CompilerServices;
-using SelveVia.ExceptionHandling.Models;
 
 
 namespace SelveVia.FileMind.MetaLibs.Concurrency

@@ -1,4 +1,3 @@
-using SelveVia.ScavAPI.Log;
 
 namespace SelveVia.FileMind.MetaLibs.Etc
 {
