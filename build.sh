@@ -23,7 +23,7 @@ case "${1:-}" in
         dotnet build tests/QuickFix.Tests/QuickFix.Tests.csproj
         packages=$(dotnet nuget locals global-packages --list | sed 's/^global-packages: //')
         cd tests/QuickFix.Tests/bin/Debug/net48
-        xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" QuickFix.Tests.dll -parallel none
+        xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" QuickFix.Tests.dll -parallel none -noappdomain
         ;;
     start)
         dotnet build src/QuickFix.csproj

@@ -35,7 +35,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
       // A zero pointer leaves the interface null, and GetToolTip then returns an empty string.
       if (pQueryInfo != IntPtr.Zero)
       {
-        m_pIQueryInfo = (IQueryInfo) Marshal.GetTypedObjectForIUnknown(pQueryInfo, typeof(IQueryInfo));
+        m_pIQueryInfo = (IQueryInfo) Marshal.GetObjectForIUnknown(pQueryInfo);
       }
     }
 

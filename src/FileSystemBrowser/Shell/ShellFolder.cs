@@ -258,7 +258,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			Desktop.m_pIShellFolder.BindToObject((IntPtr)m_pidl, IntPtr.Zero, ref guid, out ptrIFace);
 			if (ptrIFace != IntPtr.Zero)
 			{
-				m_pIShellFolder = (ShellFolder.IShellFolder)Marshal.GetTypedObjectForIUnknown(ptrIFace, typeof(ShellFolder.IShellFolder));
+				m_pIShellFolder = (ShellFolder.IShellFolder)Marshal.GetObjectForIUnknown(ptrIFace);
 			}
 			Init();
 		}
@@ -285,7 +285,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 
 			if (ptrIFace != IntPtr.Zero)
 			{
-				m_pIShellFolder = (ShellFolder.IShellFolder)Marshal.GetTypedObjectForIUnknown(ptrIFace, typeof(ShellFolder.IShellFolder));
+				m_pIShellFolder = (ShellFolder.IShellFolder)Marshal.GetObjectForIUnknown(ptrIFace);
 			}
 
 		}
