@@ -114,6 +114,24 @@ namespace QuickFix.Tests
 		}
 
 		[Fact]
+		public void SpaceFlipsSelectedRowsAndSelectDeselectAndClearActOnAll()
+		{
+			Add("a.txt");
+			Add("b.txt");
+			Folder.Nodes[1].Checked = false;
+			Folder.Nodes[0].Selected = true;
+			Folder.Nodes[1].Selected = true;
+			m_list.Key(Keys.Space);
+			Assert.True(!Folder.Nodes[0].Checked && !Folder.Nodes[1].Checked);
+			m_list.SelectDeselectNodes(true);
+			Assert.True(m_list.Nodes[0].Checked && Folder.Checked && Folder.Nodes.All(n => n.Checked));
+			m_list.Clear();
+			Assert.Equal(0, m_list.Nodes.Count);
+			Add("a.txt");
+			Assert.Single(m_list.Nodes[0].Nodes);
+		}
+
+		[Fact]
 		public void FolderRowIsDrawnAsOneCell()
 		{
 			Add("a.txt");

@@ -76,6 +76,20 @@ namespace QuickFix.Tests
         }
 
         [Fact]
+        public void ComparerPutsFoldersBeforeFilesThenSortsByName()
+        {
+            Directory.CreateDirectory(Path.Combine(m_dir, "zeta"));
+            File.WriteAllText(Path.Combine(m_dir, "alpha.txt"), "a");
+            ShellFolder dir = new ShellFolder(m_dir);
+            ShellFolder[] items = { new ShellFolder(m_file, dir), new ShellFolder(Path.Combine(m_dir, "zeta"), dir), new ShellFolder(Path.Combine(m_dir, "alpha.txt"), dir) };
+            foreach (ShellFolder item in items) item.Init();
+
+            Array.Sort(items, new ShellFolderNameTypeComparer());
+
+            Assert.Equal(new[] { "zeta", "alpha.txt", "notes.txt" }, Array.ConvertAll(items, i => i.Name));
+        }
+
+        [Fact]
         public void SearchPathForFileFindsAFileInAPathFolder()
         {
             string path = Environment.GetEnvironmentVariable("PATH");

@@ -41,6 +41,38 @@ namespace QuickFix.Tests
             form.Hide();
         }
 
+        [Fact]
+        public void StopDropsTheQueuedScrubsAndScrubReportsEachResult()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "qf-stop-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(file, "notes");
+            MainForm form = new MainForm();
+            form.Show();
+            Drop(form.Controls.OfType<ucFindList>().Single(), file);
+            Control[] controls = form.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>()).ToArray();
+            Button scrub = controls.OfType<Button>().Single(c => c.Text == "Scrub"), stop = controls.OfType<Button>().Single(c => c.Text == "Stop");
+            Label status = controls.OfType<Label>().Single();
+
+            scrub.PerformClick();
+            stop.PerformClick();
+            Assert.False(WaitFor(() => status.Text.Contains("scrubbed"), 3));
+
+            scrub.PerformClick();
+            Assert.True(WaitFor(() => status.Text == Path.GetFileName(file) + ": not scrubbed", 30));
+            form.Hide();
+        }
+
+        private static bool WaitFor(Func<bool> condition, int seconds)
+        {
+            DateTime deadline = DateTime.Now.AddSeconds(seconds);
+            while (!condition() && DateTime.Now < deadline)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(50);
+            }
+            return condition();
+        }
+
         /// <summary>
         /// Raises a drop of the given paths on the control, as the desktop does.
         /// </summary>

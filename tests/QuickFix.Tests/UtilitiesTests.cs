@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using SelveVia.FileMind.MetaLibs.Etc;
+using SelveVia.MetaScope.Library;
 using SelveVia.QuickFix.Etc;
 using Xunit;
 
@@ -66,6 +67,27 @@ namespace QuickFix.Tests
             Assert.Equal(new[] { "report (original).docx", "report (original)1.docx", "report (original)2.docx", "report.docx" },
                 Directory.GetFiles(dir).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
             Assert.Equal("content", File.ReadAllText(Path.Combine(dir, "report (original)2.docx")));
+        }
+
+        [Fact]
+        public void NLoggerWritesToTheLogBesideTheProgram()
+        {
+            // The runner's own domain has its base elsewhere; the program's domain has its base in
+            // the program's folder, where NLog.config lies.
+            string programDir = Path.GetDirectoryName(typeof(Utilities).Assembly.Location);
+            AppDomain domain = AppDomain.CreateDomain("program", null, new AppDomainSetup { ApplicationBase = programDir });
+            string message = "logged " + Guid.NewGuid().ToString("N");
+            domain.SetData("message", message);
+            domain.DoCallBack(LogMessage);
+            AppDomain.Unload(domain);
+
+            Assert.Contains("ERROR " + message, File.ReadAllText(Path.Combine(programDir, "QuickFix.log")));
+        }
+
+        private static void LogMessage()
+        {
+            NLogger.Instance.WriteErrorMessage((string)AppDomain.CurrentDomain.GetData("message"));
+            NLog.LogManager.Flush();
         }
 
         [Fact]
