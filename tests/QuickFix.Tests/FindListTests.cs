@@ -111,6 +111,9 @@ namespace QuickFix.Tests
 			Assert.Single(Folder.Nodes);
 			Assert.False(Folder.Nodes[0].HasChildren);
 			Assert.Empty(m_list.Selection);
+			// The emptied nested folder left the map too, so its file shows again when dropped.
+			Add(Path.Combine("sub", "c.txt"));
+			Assert.Single(Folder.Nodes.Single(n => n.HasChildren).Nodes);
 		}
 
 		[Fact]

@@ -40,14 +40,21 @@ namespace QuickFix.Tests
             // A relative name is found beside the program when no search path holds it.
             string current = Environment.CurrentDirectory;
             Environment.CurrentDirectory = Path.GetTempPath();
+            // A path found that does not fit the 260-char buffer is not found.
+            string longDir = Path.Combine(Path.GetTempPath(), new string('d', 200), new string('e', 100));
+            Directory.CreateDirectory(longDir);
+            File.WriteAllText(Path.Combine(longDir, "long.txt"), "x");
             try
             {
                 Assert.True(Utilities.FilePathResolve("QuickFix.exe", out found));
                 Assert.Equal(typeof(Utilities).Assembly.Location, found.Replace('\\', '/'));
+                Environment.CurrentDirectory = longDir;
+                Assert.False(Utilities.FilePathResolve("long.txt", out found));
             }
             finally
             {
                 Environment.CurrentDirectory = current;
+                Directory.Delete(Path.GetDirectoryName(longDir), true);
             }
         }
 

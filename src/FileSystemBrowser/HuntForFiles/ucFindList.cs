@@ -278,9 +278,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
         {
             // Parent captured before removal; after Nodes.Remove the node no longer links to it.
             var parent = treeListNode.ParentNode;
-            // A folder row at level 1 leaves the path map only once empty, so a later file from
+            // A folder row at any level leaves the path map only once empty, so a later file from
             // that folder makes a new group.
-            if (treeListNode.Level == 1 && treeListNode.Nodes.Count == 0)
+            if (treeListNode.Level >= 1 && treeListNode.Nodes.Count == 0)
             {
                 m_foldersList.Remove(((ShellFolder)treeListNode.Data).Path);
             }

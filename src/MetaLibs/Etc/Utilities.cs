@@ -16,13 +16,13 @@ namespace SelveVia.FileMind.MetaLibs.Etc
 
         public static bool SearchPathForFile(string FileName, out string FoundFilePath)
         {
-            // Results longer than the buffer make SearchPath return the required size, which is
-            // still nonzero, so a longer path would count as found while the buffer holds no
-            // usable path.
+            // Results longer than the buffer make SearchPath return the required size instead of
+            // the length, so a path counts as found only when it fits the buffer.
             System.Text.StringBuilder buffer = new System.Text.StringBuilder(260); // 260 = Max char path
             IntPtr filePart;
            	// A null search path means the system's default search order is used.
-           	bool bWin32Result = (0 != SearchPath(null, FileName, null, buffer.Capacity, buffer, out filePart));
+           	UInt32 nLength = SearchPath(null, FileName, null, buffer.Capacity, buffer, out filePart);
+           	bool bWin32Result = (0 != nLength && nLength < buffer.Capacity);
 
             FoundFilePath = buffer.ToString();
 			// search in viewer directory
