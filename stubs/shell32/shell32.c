@@ -1,9 +1,9 @@
 /*
  * A stand-in for the Windows shell over the local file system.
  *
- * QuickFix calls shell32, shlwapi, comctl32 and kernel32 (SearchPath) through DllImport; this
- * machine has no Windows shell, so the build compiles this one library into the program's
- * folder under each of those names, where Mono finds it. Only what the program calls is here,
+ * QuickFix calls shell32, shlwapi, comctl32, user32 (DestroyIcon) and kernel32 (SearchPath)
+ * through DllImport; this machine has no Windows shell, so the build compiles this one library
+ * into the program's folder under each of those names, where Mono finds it. Only what the program calls is here,
  * with the documented Windows semantics, and every answer comes from the file system and the
  * arguments:
  *  - item ID lists as on Windows, items {USHORT cb; BYTE abID[cb-2]} ending with a zero cb;
@@ -233,6 +233,16 @@ static void *blank_image(void)
 		if (!startup(&token, &in, &out)) create(16, 16, 64, PixelFormat32bppARGB, NULL, &image);
 	}
 	return image;
+}
+
+/* user32's DestroyIcon: an icon handle here is a libgdiplus image. */
+int DestroyIcon(void *icon)
+{
+	static int (*dispose)(void *);
+	void *lib;
+	if (!dispose && (lib = dlopen("libgdiplus.so.0", RTLD_NOW)))
+		dispose = (int (*)(void *))dlsym(lib, "GdipDisposeImage");
+	return icon && dispose && !dispose(icon);
 }
 
 /* The system image list: blank placeholders, index 0 for folders and 1 for files. The handle is

@@ -20,10 +20,8 @@ namespace QuickFix.Tests
 
 		private static MetadataThread StartWorker()
 		{
+			// No interruption check is assigned: the worker runs without one.
 			MetadataThread worker = MetadataThread.Instance;
-			// The worker polls this with no null check; another test may have set it already.
-			if (worker.m_delCheckUserInterruption == null)
-				worker.m_delCheckUserInterruption = () => false;
 			worker.Enqueue(null, EUnitOfWorkType.ScavInitialization, null);
 			return worker;
 		}
@@ -97,9 +95,14 @@ namespace QuickFix.Tests
 		{
 			string path = MakeDocx();
 			byte[] original = File.ReadAllBytes(path);
+			// The copy name of this one is past the file system's limit, so its job throws, and the
+			// worker goes on with the next.
+			string sLongName = Path.Combine(m_sDir, new string('a', 245) + ".docx");
+			File.Copy(path, sLongName);
 			Settings.Default.SaveOriginalFile = true;
 			try
 			{
+				m_worker.Enqueue(new AsyncMetadataResult(0, sLongName), EUnitOfWorkType.MetadataScrub, null);
 				Assert.True(Scrub(path));
 			}
 			finally

@@ -35,6 +35,10 @@ namespace QuickFix.Tests
             Assert.False(folder.IsFile);
             Assert.Equal(m_dir, folder.Path);
             Assert.Equal(Path.GetFileName(m_dir), folder.Name);
+
+            // The full pidl of a root folder is a copy of its own, so disposing it leaves the folder whole.
+            folder.PIDL.FullPIDL(folder).Dispose();
+            Assert.Equal(m_dir, folder.Path);
         }
 
         [Fact]
@@ -49,6 +53,11 @@ namespace QuickFix.Tests
             Assert.Equal("TXT File", file.FileTypeStr);
             Assert.Equal(File.GetLastWriteTime(m_file).ToString(), file.LastWriteTimeStr);
             Assert.Contains("TXT File", file.ToolTipText);
+
+            // A bound subfolder is asked about through its parent, which its pidl belongs to.
+            Directory.CreateDirectory(Path.Combine(m_dir, "sub"));
+            RelPIDL sub = (RelPIDL)new PIDL(Path.Combine(m_dir, "sub")).Last.Clone();
+            Assert.Contains("File Folder", new ShellFolder(sub, new ShellFolder(m_dir)).ToolTipText);
         }
 
         [Fact]

@@ -148,8 +148,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
     public static bool operator ==(RelPIDL pidl1, IntPtr ptrPIDL)
     {
       if ((object)pidl1 == null && ptrPIDL == IntPtr.Zero) { return true; }
-      // A null left side with a nonzero pointer falls through to Equals on null and throws
-      // NullReferenceException.
+      if ((object)pidl1 == null) { return false; }
       return pidl1.Equals(ptrPIDL);
     }
 
@@ -173,6 +172,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
     public static bool operator !=(RelPIDL pidl1, IntPtr ptrPIDL)
     {
       if ((object)pidl1 == null && ptrPIDL == IntPtr.Zero) { return false; }
+      if ((object)pidl1 == null) { return true; }
       return !(pidl1.Equals(ptrPIDL));
     }
 
@@ -262,8 +262,8 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
     /// <returns>Returns the new PIDL.</returns>
     public PIDL FullPIDL(ShellFolder shellFolder)
     {
-      // If there's no parent, just return the PIDL as-is from the folder.
-      if (shellFolder.Parent == null) return new PIDL(shellFolder.PIDL.pidl);
+      // If there's no parent, return a copy of the folder's PIDL, which the caller may dispose.
+      if (shellFolder.Parent == null) return new PIDL(ILClone(shellFolder.PIDL.pidl));
 
       // An absolute PIDL already holds the full path; a copy is returned so the caller can dispose
       // it independently.

@@ -186,10 +186,10 @@ InterfaceType(ComInterfaceType.InterfaceIsIUnknown)
 
       if (m_pIContextMenu != null)
       {
-        // GCS_VERBW writes UTF-16, so a 512-byte buffer holds at most 256 characters, yet its full
-        // length is passed as cchMax.
+        // GCS_VERBW writes UTF-16, so a 512-byte buffer holds at most 256 characters, the cchMax
+        // passed.
         byte[] t = new byte[512];
-        m_pIContextMenu.GetCommandString(0x13, GCSFlags.GCS_VERBW, 0, t, t.Length);
+        m_pIContextMenu.GetCommandString(0x13, GCSFlags.GCS_VERBW, 0, t, t.Length / 2);
 
         // Decodes all 512 bytes, so the result keeps the trailing zero characters after the verb
         // and compares unequal to any plain literal.

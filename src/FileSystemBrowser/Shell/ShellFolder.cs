@@ -223,6 +223,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		[DllImport("shell32.dll")]
 		public static extern int SHGetPathFromIDList(IntPtr pidl, StringBuilder pszPath);
 
+		[DllImport("user32.dll", CharSet = CharSet.Auto)]
+		private static extern bool DestroyIcon(IntPtr hIcon);
+
 		#endregion
 
 		#endregion
@@ -329,12 +332,12 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		{
 			get
 			{
-				// The query-info object is created once and cached; a folder bound by its own
-				// interface asks itself, otherwise the parent.
+				// The query-info object is created once and cached; an item asks its parent, whose
+				// folder its relative pidl belongs to, and only the root asks itself.
 				if (m_pQueryInfo == null)
 				{
 
-					ShellFolder.IShellFolder iShellFolder = m_pIShellFolder;
+					ShellFolder.IShellFolder iShellFolder = m_pParent == null ? m_pIShellFolder : null;
 					if (iShellFolder == null && m_pParent != null)
 					{
 						iShellFolder = m_pParent.m_pIShellFolder;
@@ -565,7 +568,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			{
 				if (sfi.hIcon == IntPtr.Zero)
 					return false;
-				m_Icon = Icon.FromHandle(sfi.hIcon);
+				// A copy that owns its image, so the shell's handle is destroyed here.
+				m_Icon = (Icon)Icon.FromHandle(sfi.hIcon).Clone();
+				DestroyIcon(sfi.hIcon);
 			}
 			catch (ArgumentException)
 			{
@@ -657,10 +662,14 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 							{
 								ShellFolder sf = new ShellFolder((RelPIDL)pidl, this);
 								// The filter runs only on items not already present; a rejected
-								// item is never added or disposed here.
+								// item is disposed here.
 								if (IndexOf(sf) == -1 && filteringDelegate(sf))
 								{
 									m_arItems.Add(sf);
+								}
+								else
+								{
+									sf.Dispose();
 								}
 							}
 							Marshal.ReleaseComObject(pEnum);
@@ -678,6 +687,10 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 								if (IndexOf(sf) == -1 && filteringDelegate(sf))
 								{
 									m_arItems.Add(sf);
+								}
+								else
+								{
+									sf.Dispose();
 								}
 							}
 							Marshal.ReleaseComObject(pEnum);
@@ -768,10 +781,17 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		{
 			IntPtr pidl;
 			SHGetSpecialFolderLocation(IntPtr.Zero, cSidl, out pidl);
-			// CANONICALONLY compares pidls for identity only, returning 0 on a match.
-			if (Desktop.m_pIShellFolder.CompareIDs(SHCIDS.SHCIDS_CANONICALONLY, sf.PIDL.pidl, pidl) == 0)
-				return true;
-			return false;
+			try
+			{
+				// CANONICALONLY compares pidls for identity only, returning 0 on a match.
+				if (Desktop.m_pIShellFolder.CompareIDs(SHCIDS.SHCIDS_CANONICALONLY, sf.PIDL.pidl, pidl) == 0)
+					return true;
+				return false;
+			}
+			finally
+			{
+				Marshal.FreeCoTaskMem(pidl);
+			}
 		}
 
 		public static bool ShouldBeExludedAsKnownFolder(ShellFolder sf)

@@ -78,9 +78,8 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
             {
               int newAlpha;
 
-              // An alpha of 240 becomes 270 here, which FromArgb rejects, so the whole conversion
-              // falls back to the original bitmap.
-              newAlpha = pixelColor.A + alphaValue;
+              // Capped at 255, the most that FromArgb takes.
+              newAlpha = Math.Min(pixelColor.A + alphaValue, 255);
 
               pixelColor = Color.FromArgb(newAlpha, pixelColor.R, pixelColor.G, pixelColor.B);
             }
@@ -119,16 +118,20 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
       {
         IntPtr hIcon = ImageList_GetIcon(ptrImageList, j, ILD.NORMAL);
 
-        // If an icon cannot be fetched, that index is skipped and every later image lands one slot
-        // lower than its shell index.
+        // If an icon cannot be fetched, an empty image takes its slot, so every later image stays
+        // at its shell index.
         if (hIcon != IntPtr.Zero)
         {
-          // The icon handle from ImageList_GetIcon is converted but never passed to DestroyIcon
-          // here.
-          pImageList.AddImage(System.Drawing.Icon.FromHandle(hIcon).ToBitmap());
-          // Sets the key at shell index j, which matches the new image only while no earlier index
-          // was skipped.
+          // The icon handle from ImageList_GetIcon is destroyed once its bitmap is copied.
+          using (System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(hIcon))
+            pImageList.AddImage(icon.ToBitmap());
+          DestroyIcon(hIcon);
+          // Sets the key at shell index j, the slot of the new image.
           pImageList.Images.SetKeyName(j, "");
+        }
+        else
+        {
+          pImageList.AddImage(new Bitmap(1, 1));
         }
       }
     }

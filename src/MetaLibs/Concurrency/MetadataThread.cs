@@ -32,8 +32,8 @@ namespace SelveVia.FileMind.MetaLibs.Concurrency
 		}
 
 		/// <summary>
-		/// Polled on every loop pass without a null check, so it must be assigned before the loop
-		/// first runs.
+		/// Polled on every loop pass; while it is null, as it is before the first caller assigns
+		/// it, no interruption is asked for.
 		/// </summary>
 		public UserAbandonedLongTimeOperation m_delCheckUserInterruption = null;
 
@@ -91,14 +91,14 @@ namespace SelveVia.FileMind.MetaLibs.Concurrency
 					UnitOfWork uow;
 
 					// Check if user wants to abandon long lasting concurrent operation
-					if (m_delCheckUserInterruption())
+					if (m_delCheckUserInterruption != null && m_delCheckUserInterruption())
 					{
 						// Clearing drops every pending job, including a queued Termination item.
 						lock (((System.Collections.ICollection)m_queUnitsOfWork).SyncRoot)
 						{
 							m_queUnitsOfWork.Clear();
-							Thread.Sleep(1000);
 						}
+						Thread.Sleep(1000);
 					}
 
 					// If no work just short nap and continue main loop
@@ -256,17 +256,28 @@ namespace SelveVia.FileMind.MetaLibs.Concurrency
 			set { m_callbackFunc = value; }
 		}
 
+		/// <summary>
+		/// A job that throws is logged here, so the worker thread goes on with the next one.
+		/// </summary>
 		public void KickMeOff(ScavengerDispatcher scavengerDispatcher)
 		{
-			switch (TypeOfWork)
+			try
 			{
-				case EUnitOfWorkType.ScavInitialization:
-					InitializeScavenger(scavengerDispatcher);
-					break;
+				switch (TypeOfWork)
+				{
+					case EUnitOfWorkType.ScavInitialization:
+						InitializeScavenger(scavengerDispatcher);
+						break;
 
-				case EUnitOfWorkType.MetadataScrub:
-					ScrubMetadata(scavengerDispatcher);
-					break;
+					case EUnitOfWorkType.MetadataScrub:
+						ScrubMetadata(scavengerDispatcher);
+						break;
+				}
+			}
+			catch (Exception e)
+			{
+				NLogger.Instance.WriteErrorMessage(
+					String.Format("{0} failed <{1}>\r\n Stack trace: {2}", TypeOfWork, e.Message, e.StackTrace));
 			}
 		}
 
@@ -286,8 +297,7 @@ namespace SelveVia.FileMind.MetaLibs.Concurrency
 				NLogger.Instance.WriteErrorMessage(
 					String.Format("Scavenger initialize exception <{0}>\r\n Stack trace: {1}", 
 					e.Message, e.StackTrace));
-				// Rethrown after logging; ThreadProc catches only ThreadAbortException, so this
-				// ends the worker loop.
+				// Rethrown after logging; KickMeOff catches it, so the worker goes on with the next job.
 				throw;
 			}
 		}
