@@ -32,7 +32,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
       uint fAttribOut = 0;
       // On failure the return code is ignored and m_ptrPIDL stays zero, so Path then returns an
       // empty string.
-      int nRet = SHILCreateFromPath(sPath, out m_ptrPIDL, ref fAttribOut);
+      SHILCreateFromPath(sPath, out m_ptrPIDL, ref fAttribOut);
     }
 
     /// <summary>

@@ -86,7 +86,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		{
 	    get
       {
-        IntPtr ptrPIDL = (IntPtr) ILGetNext(m_ptrPIDL);
+        IntPtr ptrPIDL = ILGetNext(m_ptrPIDL);
 
         // ILGetNext points into the same buffer; the returned object must not be disposed, or it
         // frees memory inside this PIDL.
@@ -100,7 +100,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		{
 			get
 			{
-				IntPtr ptrPIDL = (IntPtr) ILCloneFirst(m_ptrPIDL);
+				IntPtr ptrPIDL = ILCloneFirst(m_ptrPIDL);
 
         // When no copy can be made, this same instance is returned, so callers cannot tell whether
         // they own a new buffer.

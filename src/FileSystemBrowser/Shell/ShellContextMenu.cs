@@ -188,15 +188,15 @@ InterfaceType(ComInterfaceType.InterfaceIsIUnknown)
       {
         // GCS_VERBW writes UTF-16, so a 512-byte buffer holds at most 256 characters, the cchMax
         // passed.
-        byte[] t = new byte[512];
-        m_pIContextMenu.GetCommandString(0x13, GCSFlags.GCS_VERBW, 0, t, t.Length / 2);
+        byte[] verbBuffer = new byte[512];
+        m_pIContextMenu.GetCommandString(0x13, GCSFlags.GCS_VERBW, 0, verbBuffer, verbBuffer.Length / 2);
 
         // Decodes all 512 bytes, so the result keeps the trailing zero characters after the verb
         // and compares unequal to any plain literal.
-        String s = Encoding.Unicode.GetString(t, 0, t.Length);
-        if (s != "OpenWithAEViewer")
+        String verb = Encoding.Unicode.GetString(verbBuffer, 0, verbBuffer.Length);
+        if (verb != "OpenWithAEViewer")
         {
-          s = "";
+          verb = "";
         }
       }
     }
@@ -206,8 +206,6 @@ InterfaceType(ComInterfaceType.InterfaceIsIUnknown)
     /// </summary>
     protected ShellContextMenu()
     {
-      int i = 0;
-      i++;
     }
 
     #endregion

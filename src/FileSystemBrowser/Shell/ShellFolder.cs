@@ -169,9 +169,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			public IntPtr hIcon;
 			public int iIcon;
 			public ShellFolder.SFGAO dwAttributes;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = RelPIDL.MaxPath)]
 			public string szDisplayName;
-			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = RelPIDL.MaxPath)]
 			public string szTypeName;
 		};
 
@@ -337,11 +337,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 				if (m_pQueryInfo == null)
 				{
 
-					ShellFolder.IShellFolder iShellFolder = m_pParent == null ? m_pIShellFolder : null;
-					if (iShellFolder == null && m_pParent != null)
-					{
-						iShellFolder = m_pParent.m_pIShellFolder;
-					}
+					ShellFolder.IShellFolder iShellFolder = m_pParent != null ? m_pParent.m_pIShellFolder : m_pIShellFolder;
 					if (iShellFolder != null && !object.Equals(m_pidl, null))
 					{
 						IntPtr ptrIQueryInfo;
@@ -537,7 +533,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 		{
 			get
 			{
-				return (ShellFolder)m_arItems[iIndex];
+				return m_arItems[iIndex];
 			}
 		}
 
@@ -584,15 +580,15 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			{
 				if (string.IsNullOrEmpty(m_sName))
 				{
-					// Room for a STRRET: a 4-byte type field followed by up to 260 wide
+					// Room for a STRRET: a 4-byte type field followed by up to MaxPath wide
 					// characters; zeroing the type first gives StrRetToBuf a defined kind if the
 					// call leaves it untouched.
-					IntPtr ptrStrBuffer = Marshal.AllocCoTaskMem(260 * 2 + 4);
+					IntPtr ptrStrBuffer = Marshal.AllocCoTaskMem(RelPIDL.MaxPath * 2 + 4);
 					Marshal.WriteInt32(ptrStrBuffer, 0, 0);
-					StringBuilder szBuffer = new StringBuilder(260);
+					StringBuilder szBuffer = new StringBuilder(RelPIDL.MaxPath);
 					if (m_pParent.m_pIShellFolder.GetDisplayNameOf((IntPtr)m_pidl, SHGNO.INFOLDER, ptrStrBuffer) == 0)
 					{
-						StrRetToBuf(ptrStrBuffer, (IntPtr)m_pidl, szBuffer, 260);
+						StrRetToBuf(ptrStrBuffer, (IntPtr)m_pidl, szBuffer, RelPIDL.MaxPath);
 						m_sName = szBuffer.ToString();
 					}
 					Marshal.FreeCoTaskMem(ptrStrBuffer);
@@ -616,7 +612,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			{
 				for (int i = 0; i < m_arItems.Count; i++)
 				{
-					ShellFolder sf = (ShellFolder)m_arItems[i];
+					ShellFolder sf = m_arItems[i];
 					// Duplicates are matched by name and file/folder kind, not by pidl.
 					if (sf.IsFile == shellFolder.IsFile && sf.Name == shellFolder.Name)
 					{
@@ -720,7 +716,7 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
 			{
 				while (m_arItems.Count > 0)
 				{
-					ShellFolder sf = (ShellFolder)m_arItems[0];
+					ShellFolder sf = m_arItems[0];
 					m_arItems.RemoveAt(0);
 					sf.Dispose();
 					sf = null;

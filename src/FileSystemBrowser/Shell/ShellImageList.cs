@@ -76,10 +76,8 @@ namespace SelveVia.FileMind.FileSystemBrowser.Shell
             }
             else
             {
-              int newAlpha;
-
               // Capped at 255, the most that FromArgb takes.
-              newAlpha = Math.Min(pixelColor.A + alphaValue, 255);
+              int newAlpha = Math.Min(pixelColor.A + alphaValue, 255);
 
               pixelColor = Color.FromArgb(newAlpha, pixelColor.R, pixelColor.G, pixelColor.B);
             }
