@@ -53,60 +53,60 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
 
         public ucFindList()
         {
-            TreeListColumn treeListColumn1 = new TreeListColumn();
-            treeListColumn1.Caption = "Name";
-            treeListColumn1.FieldName = "Name";
-            treeListColumn1.MinWidth = 135;
-            treeListColumn1.Name = "colmnName";
-            treeListColumn1.UnboundType = UnboundColumnType.String;
-            treeListColumn1.Visible = true;
-            treeListColumn1.VisibleIndex = 0;
+            TreeListColumn columnName = new TreeListColumn();
+            columnName.Caption = "Name";
+            columnName.FieldName = "Name";
+            columnName.MinWidth = 135;
+            columnName.Name = "colmnName";
+            columnName.UnboundType = UnboundColumnType.String;
+            columnName.Visible = true;
+            columnName.VisibleIndex = 0;
 
-            TreeListColumn treeListColumn2 = new TreeListColumn();
-            treeListColumn2.Caption = "Size (KB)";
-            treeListColumn2.FieldName = "SizeInKBStr";
-            treeListColumn2.MinWidth = 35;
-            treeListColumn2.AppearanceCell.Options.UseTextOptions = true;
-            treeListColumn2.AppearanceCell.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Far;
-            treeListColumn2.Name = "columnSizeInKBStr";
-            treeListColumn2.UnboundType = UnboundColumnType.String;
-            treeListColumn2.Visible = true;
-            treeListColumn2.VisibleIndex = 2;
+            TreeListColumn columnSize = new TreeListColumn();
+            columnSize.Caption = "Size (KB)";
+            columnSize.FieldName = "SizeInKBStr";
+            columnSize.MinWidth = 35;
+            columnSize.AppearanceCell.Options.UseTextOptions = true;
+            columnSize.AppearanceCell.TextOptions.HAlignment = DevExpress.Utils.HorzAlignment.Far;
+            columnSize.Name = "columnSizeInKBStr";
+            columnSize.UnboundType = UnboundColumnType.String;
+            columnSize.Visible = true;
+            columnSize.VisibleIndex = 2;
 
-            TreeListColumn treeListColumn3 = new TreeListColumn();
-            treeListColumn3.Caption = "Type";
-            treeListColumn3.FieldName = "TypeName";
-            treeListColumn3.MinWidth = 35;
-            treeListColumn3.Name = "colmnType";
-            treeListColumn3.UnboundType = UnboundColumnType.String;
-            treeListColumn3.Visible = false;
+            TreeListColumn columnType = new TreeListColumn();
+            columnType.Caption = "Type";
+            columnType.FieldName = "TypeName";
+            columnType.MinWidth = 35;
+            columnType.Name = "colmnType";
+            columnType.UnboundType = UnboundColumnType.String;
+            columnType.Visible = false;
 
-            TreeListColumn treeListColumn4 = new TreeListColumn();
-            treeListColumn4.Caption = "Date Modified";
-            treeListColumn4.FieldName = "LastWriteTimeStr";
-            treeListColumn4.MinWidth = 35;
-            treeListColumn4.Name = "colmnDateTime";
-            treeListColumn4.UnboundType = UnboundColumnType.String;
-            treeListColumn4.Visible = true;
-            treeListColumn4.VisibleIndex = 4;
+            TreeListColumn columnDateModified = new TreeListColumn();
+            columnDateModified.Caption = "Date Modified";
+            columnDateModified.FieldName = "LastWriteTimeStr";
+            columnDateModified.MinWidth = 35;
+            columnDateModified.Name = "colmnDateTime";
+            columnDateModified.UnboundType = UnboundColumnType.String;
+            columnDateModified.Visible = true;
+            columnDateModified.VisibleIndex = 4;
 
-            TreeListColumn treeListColumn6 = new TreeListColumn();
-            treeListColumn6.Caption = "Folder";
-            treeListColumn6.FieldName = "Folder";
-            treeListColumn6.MinWidth = 135;
-            treeListColumn6.Name = "colmnFolder";
-            treeListColumn6.UnboundType = UnboundColumnType.String;
-            treeListColumn6.Visible = false;
+            TreeListColumn columnFolder = new TreeListColumn();
+            columnFolder.Caption = "Folder";
+            columnFolder.FieldName = "Folder";
+            columnFolder.MinWidth = 135;
+            columnFolder.Name = "colmnFolder";
+            columnFolder.UnboundType = UnboundColumnType.String;
+            columnFolder.Visible = false;
 
             // Order of AddRange fixes the column order that the object arrays passed to AppendNode
             // follow.
             this.Columns.AddRange(new TreeListColumn[] 
             { 
-                treeListColumn1,
-                treeListColumn6,
-                treeListColumn2,
-                treeListColumn3,
-                treeListColumn4
+                columnName,
+                columnFolder,
+                columnSize,
+                columnType,
+                columnDateModified
             });
 
             this.NodeChanged += ucFindList_NodeChanged;
@@ -312,31 +312,31 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
         {
             this.BeginUpdate();
 
-            TreeListNode tn = treeListNode.ParentNode;
-            if (tn != null)
+            TreeListNode parentNode = treeListNode.ParentNode;
+            if (parentNode != null)
             {
-                int checkedChildNodes = this.GetCheckedNodes(tn.Nodes, null).Count;
-                int totalChildNodes = this.GetTotalNodes(tn.Nodes, null).Count;
+                int checkedChildNodes = this.GetCheckedNodes(parentNode.Nodes, null).Count;
+                int totalChildNodes = this.GetTotalNodes(parentNode.Nodes, null).Count;
                 // Example: 2 of 5 children checked gives Indeterminate; 5 of 5 gives Checked; 0
                 // gives Unchecked.
                 if (checkedChildNodes != totalChildNodes && checkedChildNodes > 0)
                 {
-                    tn.CheckState = CheckState.Indeterminate;
+                    parentNode.CheckState = CheckState.Indeterminate;
                 }
                 else if (checkedChildNodes == totalChildNodes)
                 {
-                    tn.CheckState = CheckState.Checked;
+                    parentNode.CheckState = CheckState.Checked;
                 }
                 else
                 {
-                    tn.CheckState = CheckState.Unchecked;
+                    parentNode.CheckState = CheckState.Unchecked;
                 }
 
-                if (tn.Nodes.Count > 0)
+                if (parentNode.Nodes.Count > 0)
                 {
                     // Walks up to the root; the state argument is passed along unchanged and not
                     // used for the result.
-                    this.ChangeParentNodeCheckState(tn, state);
+                    this.ChangeParentNodeCheckState(parentNode, state);
                 }
             }
 
@@ -407,9 +407,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
         /// </summary>
         public void AddFoundInfo(FoundInfoEventArgs e)
         {
-            TreeListNode newRoot = null;
+            TreeListNode folderNode = null;
 
-            // A file with no Directory leaves newRoot null, so the loop below throws.
+            // A file with no Directory leaves folderNode null, so the loop below throws.
             if (e.Info.Directory != null)
             {
                 ShellFolder shellFolder;
@@ -428,21 +428,21 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
                 ShellImageList.UpdateImageList(ref imageList, ShellFolder.ImageList);
                 if (m_foldersList.ContainsKey(e.Info.Directory.FullName))
                 {
-                    newRoot = m_foldersList[e.Info.Directory.FullName];
+                    folderNode = m_foldersList[e.Info.Directory.FullName];
                 }
                 else
                 {
-                    TreeListNode nodeFind = null;
+                    TreeListNode parentFolderNode = null;
 
                     // A folder whose parent is already listed nests under it; otherwise it sits
                     // under the default root with its full path shown.
                     if (e.Info.Directory.Parent != null &&
                         m_foldersList.ContainsKey(e.Info.Directory.Parent.FullName))
                     {
-                        nodeFind = m_foldersList[e.Info.Directory.Parent.FullName];
+                        parentFolderNode = m_foldersList[e.Info.Directory.Parent.FullName];
                     }
 
-                    if (nodeFind == null)
+                    if (parentFolderNode == null)
                     {
                         if (defaultNode == null)
                         {
@@ -451,24 +451,24 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
                             defaultNode.SelectImageIndex = -1;
                         }
 
-                        newRoot = AppendNode(new object[] { shellFolder.Path, "", "", "", "" }, defaultNode, shellFolder);
+                        folderNode = AppendNode(new object[] { shellFolder.Path, "", "", "", "" }, defaultNode, shellFolder);
                     }
                     else
                     {
-                        newRoot = AppendNode(new object[] { shellFolder.Name, "", "", "", "" }, nodeFind, shellFolder);
+                        folderNode = AppendNode(new object[] { shellFolder.Name, "", "", "", "" }, parentFolderNode, shellFolder);
                     }
 
-                    m_foldersList.Add(e.Info.Directory.FullName, newRoot);
+                    m_foldersList.Add(e.Info.Directory.FullName, folderNode);
                 }
 
-                newRoot.ImageIndex = shellFolder.ImageIndex;
-                newRoot.SelectImageIndex = shellFolder.ImageIndex;
+                folderNode.ImageIndex = shellFolder.ImageIndex;
+                folderNode.SelectImageIndex = shellFolder.ImageIndex;
 
-                newRoot.Expanded = true;
+                folderNode.Expanded = true;
                 defaultNode.Expanded = true;
             }
             // Duplicate drop of the same file: only re-expand its folder, never add a second row.
-            foreach (TreeListNode node in newRoot.Nodes)
+            foreach (TreeListNode node in folderNode.Nodes)
             {
                 if (((ShellFolder)node.Data).Path == e.Info.FullName)
                 {
@@ -477,9 +477,9 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
                 }
             }
 
-            ShellFolder shellFolder1 = new ShellFolder(e.Info.FullName, (ShellFolder)newRoot.Tag);
+            ShellFolder fileShellFolder = new ShellFolder(e.Info.FullName, (ShellFolder)folderNode.Tag);
             // Files that fail Init are left out of the list.
-            if (!shellFolder1.Init())
+            if (!fileShellFolder.Init())
             {
                 return;
             }
@@ -488,15 +488,15 @@ namespace SelveVia.FileMind.FileSystemBrowser.HuntForFiles
             {
                 // Display name is the text after the last backslash, e.g. "C:\\a\\b.doc" gives
                 // "b.doc".
-                treeListNode = AppendNode(new object[] { shellFolder1.Path.Substring(shellFolder1.Path.LastIndexOf("\\") + 1),
-                    shellFolder1.Path,
-                    shellFolder1.SizeInKB,
-                    shellFolder1.FileTypeStr,
-                    shellFolder1.LastWriteTimeStr}, newRoot, shellFolder1);
+                treeListNode = AppendNode(new object[] { fileShellFolder.Path.Substring(fileShellFolder.Path.LastIndexOf("\\") + 1),
+                    fileShellFolder.Path,
+                    fileShellFolder.SizeInKB,
+                    fileShellFolder.FileTypeStr,
+                    fileShellFolder.LastWriteTimeStr}, folderNode, fileShellFolder);
                 // New files start ticked.
                 treeListNode.Checked = true;
-                treeListNode.ImageIndex = shellFolder1.ImageIndex;
-                treeListNode.SelectImageIndex = shellFolder1.ImageIndex;
+                treeListNode.ImageIndex = fileShellFolder.ImageIndex;
+                treeListNode.SelectImageIndex = fileShellFolder.ImageIndex;
             }
             this.Refresh();
         }

@@ -163,10 +163,10 @@ namespace SelveVia.FileMind.MetaLibs.Concurrency
 		private void SpawnThread(AsyncOperation parentAsyncOperation)
 		{
 			m_bThreadShouldStop = false;
-			AsyncOperationInvoker foo = m_gInstance.ThreadProc;
+			AsyncOperationInvoker threadProc = m_gInstance.ThreadProc;
 			// Runs ThreadProc on a thread-pool thread via the delegate's asynchronous invocation;
 			// the result is never collected.
-			foo.BeginInvoke(parentAsyncOperation, null, null);
+			threadProc.BeginInvoke(parentAsyncOperation, null, null);
 		}
 
 		private void StopThread()

@@ -159,40 +159,40 @@ namespace SelveVia.FileMind.MetaLibs.Etc
 		{
 			// Entry assembly file version info
 			System.Diagnostics.FileVersionInfo vInfo;
-			string fileName;
+			string buildNumber;
 
 			try
 			{
 				vInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
 				// Only the build part, e.g. 3 for version 1.2.3.4.
-				fileName = vInfo.FileBuildPart.ToString();
+				buildNumber = vInfo.FileBuildPart.ToString();
 			}
 			catch (Exception)
 			{
-				fileName = "Unknown";
+				buildNumber = "Unknown";
 			}
 
-			return fileName;
+			return buildNumber;
 		}
 
 		public static string GetVersionNumber()
 		{
 			// Entry assembly file version info
 			System.Diagnostics.FileVersionInfo vInfo;
-			string fileName;
+			string versionNumber;
 
 			try
 			{
 				vInfo = System.Diagnostics.FileVersionInfo.GetVersionInfo(Assembly.GetEntryAssembly().Location);
 				// Major and minor only, e.g. "1.2" for version 1.2.3.4.
-				fileName = vInfo.FileMajorPart + "." + vInfo.FileMinorPart;
+				versionNumber = vInfo.FileMajorPart + "." + vInfo.FileMinorPart;
 			}
 			catch (Exception)
 			{
-				fileName = "Unknown";
+				versionNumber = "Unknown";
 			}
 
-			return fileName;
+			return versionNumber;
 		}
 
 		public static OperatingSystems GetOperatingSystem()
